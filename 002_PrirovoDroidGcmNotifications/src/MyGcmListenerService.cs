@@ -265,6 +265,10 @@ namespace Prirovo.Droid.GcmNotifications
 
         private void SystemMessageHandler(string SystemMessageText)
         {
+            var systemMessage = JsonConvert.DeserializeObject<SystemMessage>(SystemMessageText);
+            var message = MessageDatabase.getMessageByServerId(systemMessage.Id, connection);
+            if (message != null)
+                UpdateMessageStatus(message, systemMessage.Action);
         }
 
         private void UpdateMessageStatus(Message Message, string MessageStatus)

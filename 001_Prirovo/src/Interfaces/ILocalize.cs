@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace Prirovo.Interfaces
+{
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace Prirovo.LocalDatabase
+{
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection();
+    }
+}

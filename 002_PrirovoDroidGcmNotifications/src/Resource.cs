@@ -1,0 +1,10 @@
+namespace Prirovo.Droid
+{
+    public class Resource
+    {
+        public class Drawable
+        {
+            public const int icon = 0x7f020000;
+        }
+    }
+}
