@@ -101,11 +101,9 @@ namespace Prirovo.Droid.GcmNotifications
 
                     savedAttachment.ServerAttachmentId = savedAttachment.AttachmentId;
                     AttachmentDatabase.AddAttachmentData(savedAttachment, connection);
-
-                    newMessage.AttachmentId = savedAttachment.AttachmentId;
-
                 }
             }
+            newMessage.AttachmentId = savedAttachment.AttachmentId;
 
             string url = "http://" + GlobalUtility.FileStorageAddres + "/Attachments/" + savedAttachment.FileName;
             string path = "/Ishaar/Attachments/";

@@ -95,21 +95,31 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Sends appearing to the page and, as navigation and tabs change, to the page shown.
+        /// Enables the page and the pages it holds, and sends appearing to the page shown.
         /// </summary>
         static void Show(Page page)
         {
+            Enable(page);
+            page.SendAppearing();
+        }
+
+        static void Enable(Page page)
+        {
+            page.IsPlatformEnabled = true;
             if (page is NavigationPage navigation)
             {
+                foreach (var held in navigation.Navigation.NavigationStack)
+                    Enable(held);
                 navigation.Pushed += (s, e) => { Previous(navigation)?.SendDisappearing(); Show(e.Page); };
                 navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
             }
             if (page is TabbedPage tabs)
             {
+                foreach (var held in tabs.Children)
+                    Enable(held);
                 Page current = tabs.CurrentPage;
                 tabs.CurrentPageChanged += (s, e) => { current?.SendDisappearing(); current = tabs.CurrentPage; current.SendAppearing(); };
             }
-            page.SendAppearing();
         }
 
         static Page Previous(NavigationPage navigation)

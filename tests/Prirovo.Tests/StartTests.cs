@@ -1,4 +1,6 @@
+using System.Threading.Tasks;
 using Prirovo.Views;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Prirovo.Tests
@@ -10,6 +12,15 @@ namespace Prirovo.Tests
         {
             Launch();
             Assert.IsType<LoginPageView>(CurrentPage);
+        }
+
+        [Fact]
+        public async Task StoredUserOpensTheChatsAndVisitsTabs()
+        {
+            await SignIn("966500000002");
+            Launch();
+            var tabs = Assert.IsType<IshaarTabbedPage>(CurrentPage);
+            Assert.Collection(Ui(() => tabs.Children), page => Assert.IsType<ChatListPage>(page), page => Assert.IsType<VisitView>(page));
         }
     }
 }
