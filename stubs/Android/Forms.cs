@@ -56,7 +56,7 @@ namespace Xamarin.Forms
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => client.GetStreamAsync(uri, cancellationToken);
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
             public void OpenUriAction(Uri uri) => Console.WriteLine("open " + uri);
             public void QuitApplication() { }
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
@@ -66,6 +66,21 @@ namespace Xamarin.Forms
                 Timer timer = null;
                 timer = new Timer(_ => Phone.Ui.Run(() => { if (!callback()) timer.Dispose(); }), null, interval, interval);
             }
+        }
+
+        /// <summary>
+        /// The app's store (Forms keeps its image cache there) in the app's private folder.
+        /// </summary>
+        class Store : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         class PhoneTicker : Ticker

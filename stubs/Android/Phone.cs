@@ -31,6 +31,7 @@ namespace Android.StandIn
         {
             App = app;
             Storage = Path.GetFullPath(storage);
+            GcmRegistrationId = null;
             Directory.CreateDirectory(Storage);
         }
 

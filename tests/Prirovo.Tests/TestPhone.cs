@@ -127,15 +127,15 @@ namespace Prirovo.Tests
         /// <summary>
         /// A message that the staff sends through the server, as a push carries it.
         /// </summary>
-        protected static async Task<Message> StaffMessage(string receiverId, string text, int attachmentId = 0)
+        protected static async Task<Message> StaffMessage(string senderId, string receiverId, string text, int attachmentId = 0)
         {
-            var json = await Server("/staff/Messages", new { SenderId = "staff-1", ReceiverId = receiverId, ReceiverType = "User", MessageType = attachmentId == 0 ? "Text" : "Attachment", AttachmentId = attachmentId, MessageContent = text });
+            var json = await Server("/staff/Messages", new { SenderId = senderId, ReceiverId = receiverId, ReceiverType = "User", MessageType = attachmentId == 0 ? "Text" : "Attachment", AttachmentId = attachmentId, MessageContent = text });
             return JsonConvert.DeserializeObject<Message>(json);
         }
 
-        protected static async Task<bool> NotReceived(Message message)
+        protected static async Task<bool> NotReceived(int serverId)
         {
-            return (await Server("/api/Messages/NotReceived")).Contains("\"MessageId\":" + message.MessageId + ",");
+            return (await Server("/api/Messages/NotReceived")).Contains("\"MessageId\":" + serverId + ",");
         }
     }
 }
