@@ -22,7 +22,7 @@ namespace Android.StandIn
         public static readonly ConcurrentDictionary<int, Notification> Notifications = new ConcurrentDictionary<int, Notification>();
         public static AlertArguments Alert;
         public static string GcmRegistrationId;
-        static readonly ConcurrentDictionary<Type, Service> services = new ConcurrentDictionary<Type, Service>();
+        public static readonly ConcurrentDictionary<Type, Service> Services = new ConcurrentDictionary<Type, Service>();
 
         /// <summary>
         /// Installs the app whose head is the given assembly, with its storage in the given folder.
@@ -32,6 +32,7 @@ namespace Android.StandIn
             App = app;
             Storage = Path.GetFullPath(storage);
             GcmRegistrationId = null;
+            Services.Clear();
             Directory.CreateDirectory(Storage);
         }
 
@@ -53,7 +54,7 @@ namespace Android.StandIn
 
         public static Service StartService(Type type)
         {
-            return services.GetOrAdd(type, t => (Service)Activator.CreateInstance(t, true));
+            return Services.GetOrAdd(type, t => (Service)Activator.CreateInstance(t, true));
         }
 
         /// <summary>

@@ -91,8 +91,12 @@ public static class ServerStandIn
                     return Results.Json(new RegistrationResponce(15, "The PIN is not right."));
                 s.Pins.Remove(n);
                 if (!s.Accounts.TryGetValue(n, out var a))
+                {
                     s.Accounts[n] = a = new Account { Id = Guid.NewGuid().ToString(), UserName = n, PhoneNumber = n,
                         FullName = b.FullName, OrganizationName = b.OrganizationName, UserType = "user", IsActive = true };
+                    output.WriteLine($"account of {n}: user id {a.Id}");
+                    output.Flush();
+                }
                 a.Password = Secret(6);
                 return Results.Json(new RegistrationResponce(0, null, a.Password));
             }

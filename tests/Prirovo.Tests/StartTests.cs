@@ -1,4 +1,7 @@
 using System.Threading.Tasks;
+using Android.Content;
+using Android.StandIn;
+using Prirovo.Droid.GcmNotifications;
 using Prirovo.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -7,6 +10,13 @@ namespace Prirovo.Tests
 {
     public class StartTests : TestPhone
     {
+        [Fact]
+        public void BootStartsTheGcmListener()
+        {
+            Phone.Broadcast(new Intent("android.intent.action.BOOT_COMPLETED"));
+            Assert.True(Phone.Services.ContainsKey(typeof(MyGcmListenerService)));
+        }
+
         [Fact]
         public void NoStoredUserOpensTheLoginPage()
         {
