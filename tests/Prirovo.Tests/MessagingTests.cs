@@ -31,6 +31,7 @@ namespace Prirovo.Tests
         public async Task APushedMessageIsStoredShownNotifiedAndReported()
         {
             var me = await SignIn("966500000003");
+            AttachmentDatabase.AddAttachmentData(new Attachment { ServerAttachmentId = 50, FileName = "older.pdf" });
             Launch();
             OpenChat("staff-1");
             var message = await StaffMessage("staff-1", me.userId, "see this", 1);
@@ -41,13 +42,15 @@ namespace Prirovo.Tests
             Assert.Single(MessageDatabase.GetUserMessages(me.userId, "staff-1"));
             Assert.True(MessageDatabase.getMessageByServerId(message.MessageId).isRead);
             Assert.Equal("Support Desk", UsersDatabase.GetUserById("staff-1").FullName);
-            Assert.Equal("welcome.jpg", AttachmentDatabase.GetMessageAttachmentByServerId(1).FileName);
+            var again = await StaffMessage("staff-1", me.userId, "and again", 1);
+            await new MyGcmListenerService().MessageHandler(again);
+            Assert.Equal("welcome.jpg", AttachmentDatabase.GetMessageAttachment(MessageDatabase.getMessageByServerId(again.MessageServerId).AttachmentId).FileName);
             WaitFor(() => File.Exists(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Ishaar", "Attachments", "welcome.jpg")));
             Assert.False(await NotReceived(message.MessageId));
             Assert.Contains(Ui(() => (IEnumerable<User>)((ListView)ChatListPage.instance.Content).ItemsSource), u => u.Id == "staff-1");
 
             var notification = Phone.Notifications[0];
-            Assert.Equal(("Support Desk", "see this"), (notification.Title, notification.Text));
+            Assert.Equal(("Support Desk", "and again"), (notification.Title, notification.Text));
             notification.ContentIntent.Send();
             Phone.Ui.WaitIdle();
             Assert.Equal("staff-1", Assert.IsType<ChatRoomPage>(CurrentPage).id);
@@ -104,15 +107,15 @@ namespace Prirovo.Tests
 
             var list = (ListView)ChatListPage.instance.Content;
             var users = Ui(() => ((IEnumerable<User>)list.ItemsSource).ToList());
-            Assert.Equal(new[] { ("staff-1", "1"), ("neighbour", "") }, users.Select(u => (u.Id, u.unreadMessages)));
-            var pictures = Ui(() => users.Select(u =>
+            var rows = Ui(() => users.Select(u =>
             {
                 var cell = (ViewCell)list.ItemTemplate.CreateContent();
                 cell.BindingContext = u;
-                return cell.FindByName<Image>("ProfileImage").Source.ToString();
+                return (u.Id, cell.FindByName<Label>("UserUnreadMessages").Text, cell.FindByName<Image>("ProfileImage").Source.ToString());
             }).ToList());
-            Assert.EndsWith("/Attach/staff1.png", pictures[0]);
-            Assert.EndsWith("user.png", pictures[1]);
+            Assert.Equal(new[] { ("staff-1", "1"), ("neighbour", "") }, rows.Select(r => (r.Id, r.Text)));
+            Assert.EndsWith("/Attach/staff1.png", rows[0].Item3);
+            Assert.EndsWith("user.png", rows[1].Item3);
 
             Ui(() => list.NotifyRowTapped(0, null));
             var room = Assert.IsType<ChatRoomPage>(CurrentPage);
