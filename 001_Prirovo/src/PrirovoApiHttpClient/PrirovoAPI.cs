@@ -146,35 +146,26 @@ namespace Prirovo.PrirovoApiHttpClient
             }
         }
 
-        public static async Task<bool> PostVisitRequestOpinion(VisitRequest vr)
+        public static Task<bool> PostVisitRequestOpinion(VisitRequest vr)
         {
-            try
-            {
-                var body = JsonConvert.SerializeObject(new { vr.VisitNumber, vr.Opinion, vr.OpinionRate });
-                var response = await MyApiHttpClient.PostAsync(Url("/api/VisitRequests/Opinion"), body, "", Headers(), true);
-                return response.IsSuccessStatusCode;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return PostSucceeds("/api/VisitRequests/Opinion", JsonConvert.SerializeObject(new { vr.VisitNumber, vr.Opinion, vr.OpinionRate }));
         }
 
         public static Task<bool> MessageReceived(int serverId)
         {
-            return PostMessageMark(serverId, "Received");
+            return PostSucceeds("/api/Messages/" + serverId + "/Received", "");
         }
 
         public static Task<bool> MessageRead(int serverId)
         {
-            return PostMessageMark(serverId, "Read");
+            return PostSucceeds("/api/Messages/" + serverId + "/Read", "");
         }
 
-        static async Task<bool> PostMessageMark(int serverId, string mark)
+        static async Task<bool> PostSucceeds(string path, string body)
         {
             try
             {
-                var response = await MyApiHttpClient.PostAsync(Url("/api/Messages/" + serverId + "/" + mark), "", "", Headers(), true);
+                var response = await MyApiHttpClient.PostAsync(Url(path), body, "", Headers(), true);
                 return response.IsSuccessStatusCode;
             }
             catch (Exception)
