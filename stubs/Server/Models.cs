@@ -1,5 +1,4 @@
 // Stand-in of the app's back-end server (and SMS gateway / staff side) for local runs and tests.
-using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Prirovo.Server;
@@ -87,7 +86,7 @@ public record NumberIn(string UserName);
 public record RegisterIn(string UserName, string FullName, string OrganizationName, string VerificationPIN);
 public record RegistrationResponce(int Status, string Error_text = null, string Password = null);
 public record DeviceRegistration(string Platform, string Handle, string RegisterationId);
-public record OpinionIn(int VisitNumber, string Opinion, JsonElement OpinionRate);
+public record OpinionIn(int VisitNumber, string Opinion, string OpinionRate);
 public record StaffUpdate(string Stage, DateTime? ResponceDateTime, DateTime? VisitDate, string ClosedMessage, Note Note);
 public record ResponceMessage(string Title, string Body, string internalMessage = null);
 public record ControllerResponce(bool IsSuccessful, int Code, string ErrorCode, ResponceMessage Message, string data);

@@ -218,8 +218,7 @@ public static class ServerStandIn
                 var v = s.Visits.Find(x => x.VisitNumber == b?.VisitNumber && x.RequesterId == Uid(c));
                 if (v == null || v.Stage != "Visited") return Results.BadRequest();
                 v.Opinion = b.Opinion;
-                var rate = b.OpinionRate.ToString(); // a JSON string or number
-                v.OpinionRate = rate == "" ? null : rate;
+                v.OpinionRate = b.OpinionRate;
                 v.Stage = "OpinionSubmitted";
                 return Results.Ok();
             }
