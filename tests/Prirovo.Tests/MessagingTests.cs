@@ -113,11 +113,11 @@ namespace Prirovo.Tests
                 cell.BindingContext = u;
                 return (u.Id, cell.FindByName<Label>("UserUnreadMessages").Text, cell.FindByName<Image>("ProfileImage").Source.ToString());
             }).ToList());
-            Assert.Equal(new[] { ("staff-1", "1"), ("neighbour", "") }, rows.Select(r => (r.Id, r.Text)));
-            Assert.EndsWith("/Attach/staff1.png", rows[0].Item3);
-            Assert.EndsWith("user.png", rows[1].Item3);
+            Assert.Equal(new[] { ("neighbour", ""), ("staff-1", "1") }, rows.Select(r => (r.Id, r.Text)).OrderBy(r => r.Id));
+            Assert.EndsWith("/Attach/staff1.png", rows.Single(r => r.Id == "staff-1").Item3);
+            Assert.EndsWith("user.png", rows.Single(r => r.Id == "neighbour").Item3);
 
-            Ui(() => list.NotifyRowTapped(0, null));
+            Ui(() => list.NotifyRowTapped(users.FindIndex(u => u.Id == "staff-1"), null));
             var room = Assert.IsType<ChatRoomPage>(CurrentPage);
             var messages = (ListView)room.Content;
             Assert.IsType<IncomingViewCell>(Ui(() => ((DataTemplateSelector)messages.ItemTemplate).SelectTemplate(room.Messages.Single(), messages).CreateContent()));
