@@ -103,7 +103,9 @@ namespace Prirovo.Droid.GcmNotifications
                     AttachmentDatabase.AddAttachmentData(savedAttachment, connection);
                 }
             }
-            newMessage.AttachmentId = savedAttachment.AttachmentId;
+            newMessage.AttachmentId = savedAttachment?.AttachmentId ?? 0;
+            if (savedAttachment == null)
+                return;
 
             string url = "http://" + GlobalUtility.FileStorageAddres + "/Attachments/" + savedAttachment.FileName;
             string path = "/Ishaar/Attachments/";
@@ -176,7 +178,7 @@ namespace Prirovo.Droid.GcmNotifications
                             Views.ChatRoomPage.instance.ScrollTolastElement(true);
                         });
                     }
-                    else if (Views.ChatRoomPage.instance != null && Views.ChatRoomPage.instance.id == newMessage.SenderId && newMessage.ReceiverType == "Group")
+                    else if (Views.ChatRoomPage.instance != null && Views.ChatRoomPage.instance.id == newMessage.ReceiverId && newMessage.ReceiverType == "Group")
                     {
                         newMessage.isRead = true;
                         MessageDatabase.MarkGroupMessagesAsRead(newMessage.ReceiverId, "Group", connection);
@@ -237,10 +239,11 @@ namespace Prirovo.Droid.GcmNotifications
                     {
                         strresult = webClient.DownloadString("http://" + GlobalUtility.IPAddress + "/api/Account/UserInfo/" + senderId);
                     }
-                    catch (Java.Lang.Exception)
+                    catch (System.Net.WebException)
                     {
 
                     }
+                    webClient.Dispose();
 
                     var newUser = JsonConvert.DeserializeObject<User>(strresult);
                     await PrirovoAPI.GetUserById(senderId);
@@ -310,7 +313,7 @@ namespace Prirovo.Droid.GcmNotifications
 
             intent.AddFlags(ActivityFlags.ClearTop);
 
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             var username = GetSenderName(newMessage);
 
             var notificationBuilder = new Notification.Builder(this)

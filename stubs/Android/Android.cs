@@ -192,7 +192,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000 }
+    public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x08000000 }
 
     public class PendingIntent
     {

@@ -41,6 +41,9 @@ namespace Prirovo.Tests
             await new MyGcmListenerService().MessageHandler(JsonConvert.DeserializeObject<Message>(JsonConvert.SerializeObject(message)));
             Assert.Single(MessageDatabase.GetUserMessages(me.userId, "staff-1"));
             Assert.True(MessageDatabase.getMessageByServerId(message.MessageId).isRead);
+            await new MyGcmListenerService().MessageHandler(new Message { MessageId = 9001, SenderId = "staff-1", ReceiverId = "group-1", ReceiverType = "Group", MessageType = "Text", MessageContent = "to the group" });
+            Assert.Single(ChatRoomPage.instance.Messages);
+            Assert.False(MessageDatabase.getMessageByServerId(9001).isRead);
             Assert.Equal("Support Desk", UsersDatabase.GetUserById("staff-1").FullName);
             var again = await StaffMessage("staff-1", me.userId, "and again", 1);
             await new MyGcmListenerService().MessageHandler(again);
@@ -54,6 +57,20 @@ namespace Prirovo.Tests
             notification.ContentIntent.Send();
             Phone.Ui.WaitIdle();
             Assert.Equal("staff-1", Assert.IsType<ChatRoomPage>(CurrentPage).id);
+        }
+
+        [Fact]
+        public async Task APushIsStoredWhenTheServerLacksItsSenderOrAttachment()
+        {
+            var me = await SignIn("966500000005");
+            Launch();
+            var stranger = await StaffMessage("staff-9", me.userId, "who am I");
+            await new MyGcmListenerService().MessageHandler(stranger);
+            Assert.Equal("who am I", MessageDatabase.getMessageByServerId(stranger.MessageServerId).MessageContent);
+
+            var lost = await StaffMessage("staff-1", me.userId, "lost file", 999);
+            await new MyGcmListenerService().MessageHandler(lost);
+            Assert.Null(AttachmentDatabase.GetMessageAttachment(MessageDatabase.getMessageByServerId(lost.MessageServerId).AttachmentId));
         }
 
         [Fact]
