@@ -57,15 +57,15 @@ namespace Prirovo
                 {
                     DependencyService.Get<IUtility>().Register();
                     UpdateUsers();
-
-                    MainPage = new NavigationPage(new IshaarTabbedPage())
-                    {
-                        BarTextColor = Color.White
-                    };
                 }
 				catch (Exception ex)
 				{
 				}
+
+                MainPage = new NavigationPage(new IshaarTabbedPage())
+                {
+                    BarTextColor = Color.White
+                };
             }
         }
 

@@ -12,7 +12,7 @@ namespace Prirovo.Tests
     {
         static Message Add(string from, string to, int minutesAgo, string sendingStatus = SendingStatus.Sent, string receiverType = "User")
         {
-            var message = new Message { SenderId = from, ReceiverId = to, ReceiverType = receiverType, messageDate = DateTime.UtcNow.AddMinutes(-minutesAgo), SendingStatus = sendingStatus, MessageContent = from + minutesAgo, isRead = from == "me" };
+            var message = new Message { SenderId = from, ReceiverId = to, ReceiverType = receiverType, messageDate = DateTime.UtcNow.AddMinutes(-minutesAgo), SendingStatus = sendingStatus, MessageContent = from + minutesAgo };
             MessageDatabase.AddMessageData(message);
             return message;
         }

@@ -101,6 +101,11 @@ namespace Prirovo.Tests
             Assert.Equal(MyLanguage.LoginPage_Try_AgainLater, Answer());
             Assert.IsType<VisitRequestPage>(CurrentPage);
             Assert.Equal(number.ToString(), Named<Label>("VisitNumber").Text);
+
+            var answer = await PrirovoAPI.PostVisitRequest2(new VisitRequest { VisitType = "F", Subject = "Not stored here" }, new List<Tuple<string, string, Stream>>());
+            Open(JsonConvert.DeserializeObject<VisitRequest>(answer.data).VisitNumber);
+            Assert.Equal("Not stored here", Named<Entry>("SubjectEntry").Text);
+            Assert.Empty(Ui(() => Named<Grid>("ImagesGrid").Children));
         }
 
         [Fact]

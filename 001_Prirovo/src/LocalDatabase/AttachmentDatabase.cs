@@ -120,6 +120,7 @@ namespace Prirovo.LocalDatabase
             {
                 // Blocks until the table exists, so callers can use it as soon as this returns.
                 con.CreateTableAsync<Models.Attachment>().Wait();
+                con.CloseAsync().Wait();
             }
             catch (SQLiteException e)
             {

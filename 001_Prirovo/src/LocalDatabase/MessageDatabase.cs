@@ -97,6 +97,7 @@ namespace Prirovo.LocalDatabase
                 var getIt = (from mn in connection.Table<Message>()
                              where (mn.SenderId == firstId && mn.ReceiverId == secondId)
                       || (mn.SenderId == secondId && mn.ReceiverId == firstId)
+                             orderby mn.messageDate
                              select mn);
                 // An empty conversation returns a new blank Message rather than null, so callers
                 // can read its fields without a null check.
@@ -107,8 +108,7 @@ namespace Prirovo.LocalDatabase
                 }
                 else
                 {
-                    // Last() takes the final row in the order the query returns, because no
-                    // ordering is applied here.
+                    // Last() takes the final row in date order, the newest message.
                     return (getIt.Last());
 
                 }
@@ -125,6 +125,7 @@ namespace Prirovo.LocalDatabase
                 var connection = DependencyService.Get<ISQLite>().GetConnection();
                 var getIt = (from mn in connection.Table<Message>()
                              where (mn.ReceiverId == firstId)
+                             orderby mn.messageDate
                              select mn);
                 // As with direct chats, an empty group returns a blank Message instead of null.
                 if (getIt.Count() == 0)
@@ -288,10 +289,10 @@ namespace Prirovo.LocalDatabase
                 {
                     connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
                     // The count is unread messages from secondId to firstId, plus every unread
-                    // message addressed to secondId, whoever sent it.
+                    // message addressed to secondId that firstId did not send.
                     var getIt = (from mn in connection.Table<Message>()
                                  where (mn.SenderId == secondId && mn.ReceiverId == firstId && mn.isRead == false)
-                          || (mn.ReceiverId == secondId && mn.isRead == false)
+                          || (mn.ReceiverId == secondId && mn.SenderId != firstId && mn.isRead == false)
                                  select mn);
                     // Zero unread gives an empty string, so a badge can show nothing; otherwise
                     // the count is returned as text, e.g. 3 becomes "3".
@@ -439,6 +440,7 @@ namespace Prirovo.LocalDatabase
                 // Wait() blocks until the table exists, so the database is ready when this method
                 // returns.
                 connection.CreateTableAsync<Message>().Wait();
+                connection.CloseAsync().Wait();
             }
             catch (SQLiteException ex)
             {

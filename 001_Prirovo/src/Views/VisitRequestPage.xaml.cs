@@ -117,8 +117,7 @@ namespace Prirovo.Views
             }
 
             // The local record is the only source of the attachment names; the server copy is then
-            // given those names, so a request missing from the local database fails at the
-            // assignment below.
+            // given those names, and a request missing from the local database shows no images.
             var vrLocal = VisitRequestDatabase.GetVisitRequest(vrNumber);
             if (vr.FreshServiceTicket != null)
             {
@@ -147,7 +146,7 @@ namespace Prirovo.Views
 
 
 
-            vr.ImageNames = vrLocal.ImageNames;
+            vr.ImageNames = vrLocal?.ImageNames;
 
             // Gets the localized label back from the stored code; an unknown code gives null and
             // an empty label.
@@ -446,14 +445,13 @@ namespace Prirovo.Views
 				var newName = DateTime.Now.ToString("yyyyMMdd_HHmmssyyyyyyy") +ext;
 
 
-                images.Add(newName);
-
                 var fileSystem = DependencyService.Get<IEServiceFileSystem>();
                 
 
                 // The copy is resized to 700 by 700 into the attachments folder; that copy is what
                 // gets shown and uploaded.
                 DependencyService.Get<IImageService>().ResizeImage(mediaFile.Path, filePath + newName, 700, 700);
+                images.Add(newName);
                 ViewImage.Source = filePath + newName;
                 ViewImage.Aspect = Aspect.AspectFit;
 
