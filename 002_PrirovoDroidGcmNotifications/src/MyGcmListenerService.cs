@@ -37,7 +37,7 @@ namespace Prirovo.Droid.GcmNotifications
 
                 if (!string.IsNullOrEmpty(messageText))
                 {
-                    var newMessage = (Message)JsonConvert.DeserializeObject(messageText, typeof(Message));
+                    var newMessage = JsonConvert.DeserializeObject<Message>(messageText);
                     MessageHandler(newMessage);
                 }
                 else if (!string.IsNullOrEmpty(SystemMessageText))

@@ -72,9 +72,8 @@ namespace Prirovo.LocalDatabase
                     {
                         // The row found is only used to confirm existence; Update writes updated
                         // by its own primary key, so updated must carry the same key as old.
-                        existingitem = updated;
                         connection.BeginTransaction();
-                        connection.Update(existingitem);
+                        connection.Update(updated);
                         connection.Commit();
                         connection.Close();
                         return true;

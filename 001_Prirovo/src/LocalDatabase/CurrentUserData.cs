@@ -27,7 +27,7 @@ namespace Prirovo.LocalDatabase
             lock (PrirovoSqlite.SQLiteLock)
             {
                 // Uses the connection opened in the constructor, so it must run on an instance.
-                var result = connection.Table<CurrentUser>().Select(t => t).ToList();
+                var result = connection.Table<CurrentUser>().ToList();
 
                 ObservableCollection<CurrentUser> CurrentUserCollection = new ObservableCollection<CurrentUser>();
 
@@ -52,8 +52,7 @@ namespace Prirovo.LocalDatabase
                     // Reuses a caller's connection when given, letting it run inside the caller's
                     // own work.
                     connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
-                    var ee = connection.Table<CurrentUser>().FirstOrDefault();
-                    return ee;
+                    return connection.Table<CurrentUser>().FirstOrDefault();
                 }
                 catch (Exception exception)
                 {
@@ -100,13 +99,11 @@ namespace Prirovo.LocalDatabase
                 {
                     var connection = DependencyService.Get<ISQLite>().GetConnection();
                     // Only confirms a row exists; Update then matches on Updated's own key, so
-                    // Updated must have the stored user's Id.
-                    var CurrentUser = connection.Table<CurrentUser>().Select(cu => cu).FirstOrDefault();
-                    if (CurrentUser != null)
+                    // Updated must carry the stored user's access_token.
+                    if (connection.Table<CurrentUser>().FirstOrDefault() != null)
                     {
-                        CurrentUser = Updated;
                         connection.BeginTransaction();
-                        connection.Update(CurrentUser);
+                        connection.Update(Updated);
                         connection.Commit();
                         return true;
                     }

@@ -59,11 +59,10 @@ namespace Prirovo.LocalDatabase
                 var connection = DependencyService.Get<ISQLite>().GetConnection();
                 // Group messages are matched by ReceiverId alone, so a group id must not equal a
                 // user or ticket id.
-                var getAll = (from mn in connection.Table<Message>()
-                              where mn.ReceiverId == groupId
-                              orderby mn.messageDate
-                              select mn).ToList();
-                return getAll;
+                return (from mn in connection.Table<Message>()
+                        where mn.ReceiverId == groupId
+                        orderby mn.messageDate
+                        select mn).ToList();
 
             }
         }
@@ -78,10 +77,9 @@ namespace Prirovo.LocalDatabase
                 connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
                 // When several rows share a server id, the first one found is returned. With no
                 // match the result is null.
-                var get = (from m in connection.Table<Message>()
-                           where m.MessageServerId == MessageServerId
-                           select m).FirstOrDefault();
-                return get;
+                return (from m in connection.Table<Message>()
+                        where m.MessageServerId == MessageServerId
+                        select m).FirstOrDefault();
 
 
 
@@ -160,11 +158,10 @@ namespace Prirovo.LocalDatabase
                     var senderId = GlobalUtility.myCurrentUser.userId;
                     // Only the current user's own outgoing messages are returned, because messages
                     // from other senders are never resent from this device.
-                    var get = (from m in connection.Table<Message>()
-                               where (m.SendingStatus == "NotSent" || (m.SendingStatus == "Sending" && m.messageDate < SendingLimitTime))
-                               && m.SenderId == senderId
-                               select m).ToList();
-                    return get;
+                    return (from m in connection.Table<Message>()
+                            where (m.SendingStatus == "NotSent" || (m.SendingStatus == "Sending" && m.messageDate < SendingLimitTime))
+                            && m.SenderId == senderId
+                            select m).ToList();
 
                 }
             }
@@ -181,11 +178,9 @@ namespace Prirovo.LocalDatabase
             {
                 connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
 
-                var get = (from um in connection.Table<Message>()
-                           where um.ReceiverId == GroupId && um.ReceiverType == type && um.isRead == false
-                           select um).ToList();
-
-                return get;
+                return (from um in connection.Table<Message>()
+                        where um.ReceiverId == GroupId && um.ReceiverType == type && um.isRead == false
+                        select um).ToList();
 
 
             }
@@ -197,13 +192,9 @@ namespace Prirovo.LocalDatabase
         {
             lock (PrirovoSqlite.SQLiteLock)
             {
-                var connection = DependencyService.Get<ISQLite>().GetConnection();
-
                 // This call takes SQLiteLock again on the same thread; C# lock is reentrant, so
                 // the nested lock does not deadlock.
-                var get = getUnReadGroupMessages(GroupId, type).Select(m => m.MessageServerId).ToList();
-
-                return get;
+                return getUnReadGroupMessages(GroupId, type).Select(m => m.MessageServerId).ToList();
 
             }
 
@@ -238,12 +229,10 @@ namespace Prirovo.LocalDatabase
             {
                 connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
 
-                var get = (from um in connection.Table<Message>()
-                           where um.ReceiverId == CurentUserId && um.SenderId == OtherUserId
-                                 && um.ReceiverType == type && um.isRead == false
-                           select um).ToList();
-
-                return get;
+                return (from um in connection.Table<Message>()
+                        where um.ReceiverId == CurentUserId && um.SenderId == OtherUserId
+                              && um.ReceiverType == type && um.isRead == false
+                        select um).ToList();
 
 
             }
@@ -255,13 +244,9 @@ namespace Prirovo.LocalDatabase
 
             lock (PrirovoSqlite.SQLiteLock)
             {
-                var connection = DependencyService.Get<ISQLite>().GetConnection();
-
                 // The nested lock taken inside getUnReadUserMessages is reentrant on this thread
                 // and does not block.
-                var get = getUnReadUserMessages(CurentUserId, OtherUserId, type).Select(m => m.MessageServerId).ToList();
-
-                return get;
+                return getUnReadUserMessages(CurentUserId, OtherUserId, type).Select(m => m.MessageServerId).ToList();
 
             }
 

@@ -46,8 +46,7 @@ namespace Prirovo.ViewCells
                     // An unknown sender gets an empty name, not the placeholder text set above.
                     if ( UsersDatabase.findUserById(tt.SenderId))
                     {
-                        var temp = UsersDatabase.GetUserById(tt.SenderId);
-                        senderName.Text = temp.FullName;
+                        senderName.Text = UsersDatabase.GetUserById(tt.SenderId).FullName;
                     }
                     else
                     {

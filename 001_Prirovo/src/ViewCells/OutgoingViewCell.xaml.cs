@@ -116,7 +116,6 @@ namespace Prirovo.ViewCells
                 };
 
                 messageContent.SetBinding(Label.TextProperty, "MessageContent");
-                messageContent.HorizontalTextAlignment = TextAlignment.End;
                 this.myCell.Children.Add(messageContent);
 
                 Image check = new Image
