@@ -159,7 +159,7 @@ namespace Prirovo.LocalDatabase
                     // Only the current user's own outgoing messages are returned, because messages
                     // from other senders are never resent from this device.
                     return (from m in connection.Table<Message>()
-                            where (m.SendingStatus == "NotSent" || (m.SendingStatus == "Sending" && m.messageDate < SendingLimitTime))
+                            where (m.SendingStatus == SendingStatus.NotSent || (m.SendingStatus == SendingStatus.Sending && m.messageDate < SendingLimitTime))
                             && m.SenderId == senderId
                             select m).ToList();
 

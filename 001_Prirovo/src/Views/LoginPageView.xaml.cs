@@ -118,9 +118,9 @@ namespace Prirovo.Views
             try
             {               
                 RegistrationResponce registrationResponce = await PrirovoAPI.Register(FormatedPhoneNumber, FullName.Text, OrganizationName.Text, AuthenticationNumber.Text);
-                // Status 0 and 17 are handled below; every other status shows its mapped message
-                // and re-enables the verify button.
-                if (registrationResponce.Status != 0 && registrationResponce.Status != 17)
+                // Success and status 17 are handled below; every other status shows its mapped
+                // message and re-enables the verify button.
+                if (registrationResponce.Status != (int)RegistrationMessageStatus.Success && registrationResponce.Status != 17)
                 {
                     string messageResource = LoginPageErrorMessage.GetErrorMessage(registrationResponce.Status) ;
                     await DisplayAlert("", messageResource, LanguageResources.MyLanguage.OK);

@@ -216,27 +216,27 @@ namespace Prirovo.Views
 
             // Each later stage also shows the sections of the earlier ones; only "Visited" shows
             // the opinion form, and a closed request shows only the closing message.
-            if (vr.Stage == "OpinionSubmitted")
+            if (vr.Stage == VisitStage.OpinionSubmitted)
             {
                 VisitDateVisibility();
                 ResponceVisibility();
             }
-            else if (vr.Stage == "Visited")
+            else if (vr.Stage == VisitStage.Visited)
             {
                 OpinionGridVisibility();
                 VisitDateVisibility();
                 ResponceVisibility();
             }
-            else if (vr.Stage == "VisitDetermined")
+            else if (vr.Stage == VisitStage.VisitDetermined)
             {
                 VisitDateVisibility();
                 ResponceVisibility();
             }
-            else if (vr.Stage == "Responced")
+            else if (vr.Stage == VisitStage.Responced)
             {
                 ResponceVisibility();
             }
-            else if (vr.Stage == "Closed")
+            else if (vr.Stage == VisitStage.Closed)
             {
                 VisitRequestClosed();
             }
