@@ -72,7 +72,7 @@ namespace Prirovo.Droid.GcmNotifications
                     UpdateCurrentChat(newMessage);
                     SendNotification(newMessage);
                     if (Forms.IsInitialized)
-                        UpdateTaps(newMessage);
+                        UpdateTabs(newMessage);
                 }
                 await PrirovoAPI.MessageReceived(newMessage.MessageServerId);
 
@@ -198,7 +198,7 @@ namespace Prirovo.Droid.GcmNotifications
             }
         }
 
-        private void UpdateTaps(Message newMessage)
+        private void UpdateTabs(Message newMessage)
         {
             try
             {
@@ -212,7 +212,7 @@ namespace Prirovo.Droid.GcmNotifications
             }
             catch (Java.Lang.Exception e)
             {
-                Log.Error("WTF", "UpdateTaps " + e.StackTrace);
+                Log.Error("WTF", "UpdateTabs " + e.StackTrace);
             }
         }
 

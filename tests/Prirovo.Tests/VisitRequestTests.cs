@@ -32,7 +32,7 @@ namespace Prirovo.Tests
         /// </summary>
         static async Task<int> Request(string stage)
         {
-            var answer = await PrirovoAPI.PostVisitRequest2(new VisitRequest { VisitType = "F", Subject = "Leak", RequestDetails = "Kitchen" }, new List<Tuple<string, string, Stream>>());
+            var answer = await PrirovoAPI.PostVisitRequest(new VisitRequest { VisitType = "F", Subject = "Leak", RequestDetails = "Kitchen" }, new List<Tuple<string, string, Stream>>());
             var vr = JsonConvert.DeserializeObject<VisitRequest>(answer.data);
             vr.ImageNames = "a.jpg,b.jpg";
             VisitRequestDatabase.Add(vr);
@@ -102,7 +102,7 @@ namespace Prirovo.Tests
             Assert.IsType<VisitRequestPage>(CurrentPage);
             Assert.Equal(number.ToString(), Named<Label>("VisitNumber").Text);
 
-            var answer = await PrirovoAPI.PostVisitRequest2(new VisitRequest { VisitType = "F", Subject = "Not stored here" }, new List<Tuple<string, string, Stream>>());
+            var answer = await PrirovoAPI.PostVisitRequest(new VisitRequest { VisitType = "F", Subject = "Not stored here" }, new List<Tuple<string, string, Stream>>());
             Open(JsonConvert.DeserializeObject<VisitRequest>(answer.data).VisitNumber);
             Assert.Equal("Not stored here", Named<Entry>("SubjectEntry").Text);
             Assert.Empty(Ui(() => Named<Grid>("ImagesGrid").Children));

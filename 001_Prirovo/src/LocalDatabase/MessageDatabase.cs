@@ -33,7 +33,7 @@ namespace Prirovo.LocalDatabase
                 var connection = DependencyService.Get<ISQLite>().GetConnection();
                 // Matches both directions of a direct chat, so messages sent and received appear
                 // together in date order.
-                var getIt = (from mn in connection.Table<Message>()
+                var conversation = (from mn in connection.Table<Message>()
                              where (mn.SenderId == firstId && mn.ReceiverId == secondId)
                              || (mn.SenderId == secondId && mn.ReceiverId == firstId)
                              orderby mn.messageDate
@@ -41,7 +41,7 @@ namespace Prirovo.LocalDatabase
                 // The result is copied into an ObservableCollection so a bound view can react to
                 // later additions.
                 var messages = new ObservableCollection<Message>();
-                foreach (var item in getIt)
+                foreach (var item in conversation)
                 {
                     messages.Add(item);
                 }
@@ -92,14 +92,14 @@ namespace Prirovo.LocalDatabase
             {
 
                 var connection = DependencyService.Get<ISQLite>().GetConnection();
-                var getIt = (from mn in connection.Table<Message>()
+                var conversation = (from mn in connection.Table<Message>()
                              where (mn.SenderId == firstId && mn.ReceiverId == secondId)
                       || (mn.SenderId == secondId && mn.ReceiverId == firstId)
                              orderby mn.messageDate
                              select mn);
                 // An empty conversation returns a new blank Message rather than null, so callers
                 // can read its fields without a null check.
-                if (getIt.Count() == 0)
+                if (conversation.Count() == 0)
                 {
                     return new Message();
 
@@ -107,7 +107,7 @@ namespace Prirovo.LocalDatabase
                 else
                 {
                     // Last() takes the final row in date order, the newest message.
-                    return (getIt.Last());
+                    return (conversation.Last());
 
                 }
 
@@ -121,19 +121,19 @@ namespace Prirovo.LocalDatabase
             {
 
                 var connection = DependencyService.Get<ISQLite>().GetConnection();
-                var getIt = (from mn in connection.Table<Message>()
+                var groupMessages = (from mn in connection.Table<Message>()
                              where (mn.ReceiverId == firstId)
                              orderby mn.messageDate
                              select mn);
                 // As with direct chats, an empty group returns a blank Message instead of null.
-                if (getIt.Count() == 0)
+                if (groupMessages.Count() == 0)
                 {
                     return new Message();
 
                 }
                 else
                 {
-                    return (getIt.Last());
+                    return (groupMessages.Last());
 
                 }
 
@@ -275,20 +275,20 @@ namespace Prirovo.LocalDatabase
                     connection = connection ?? DependencyService.Get<ISQLite>().GetConnection();
                     // The count is unread messages from secondId to firstId, plus every unread
                     // message addressed to secondId that firstId did not send.
-                    var getIt = (from mn in connection.Table<Message>()
+                    var unread = (from mn in connection.Table<Message>()
                                  where (mn.SenderId == secondId && mn.ReceiverId == firstId && mn.isRead == false)
                           || (mn.ReceiverId == secondId && mn.SenderId != firstId && mn.isRead == false)
                                  select mn);
                     // Zero unread gives an empty string, so a badge can show nothing; otherwise
                     // the count is returned as text, e.g. 3 becomes "3".
-                    if (getIt.Count() == 0)
+                    if (unread.Count() == 0)
                     {
                         return "";
 
                     }
                     else
                     {
-                        return ("" + getIt.Count());
+                        return ("" + unread.Count());
 
                     }
 

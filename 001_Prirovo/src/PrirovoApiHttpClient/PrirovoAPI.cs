@@ -123,7 +123,7 @@ namespace Prirovo.PrirovoApiHttpClient
         /// Sends the request with its files, each given as (part name, file name, stream).
         /// Returns null when the server can't be reached.
         /// </summary>
-        public static async Task<ControllerResponce> PostVisitRequest2(VisitRequest vr, List<Tuple<string, string, Stream>> files)
+        public static async Task<ControllerResponce> PostVisitRequest(VisitRequest vr, List<Tuple<string, string, Stream>> files)
         {
             try
             {

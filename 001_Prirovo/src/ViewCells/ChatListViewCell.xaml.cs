@@ -24,20 +24,20 @@ namespace Prirovo.ViewCells
             base.OnBindingContextChanged();
 
           
-            var tt = BindingContext as User;
-            if (tt != null)
+            var user = BindingContext as User;
+            if (user != null)
             {
                 ImageSource src = null;
                
 
 
-                if (string.IsNullOrEmpty(tt.Pic))
+                if (string.IsNullOrEmpty(user.Pic))
                 {
                     src = "user.png";
                 }
                 else
                 {
-                    var uri = new Uri("http://" + GlobalUtility.IPAddress + "/Attach/" + tt.Pic);
+                    var uri = new Uri("http://" + GlobalUtility.IPAddress + "/Attach/" + user.Pic);
                     // The image is cached on the device for five days before it is fetched again.
                     src = new UriImageSource() { Uri = uri, CachingEnabled = true, CacheValidity = new TimeSpan(5, 0, 0, 0) };
                 }

@@ -27,13 +27,13 @@ namespace Prirovo.ViewCells
         {
             base.OnBindingContextChanged();
 
-            var tt = BindingContext as Message;
-            if (tt != null)
+            var message = BindingContext as Message;
+            if (message != null)
             {
 
                 // Only group and ticket messages show the sender's name, because a one-to-one chat
                 // has a single sender.
-                if (tt.ReceiverType == "Group" || tt.ReceiverType == "Ticket")
+                if (message.ReceiverType == "Group" || message.ReceiverType == "Ticket")
                 {
                     var senderName = new Label
                     {
@@ -44,9 +44,9 @@ namespace Prirovo.ViewCells
                     };
 
                     // An unknown sender gets an empty name, not the placeholder text set above.
-                    if ( UsersDatabase.findUserById(tt.SenderId))
+                    if ( UsersDatabase.findUserById(message.SenderId))
                     {
-                        senderName.Text = UsersDatabase.GetUserById(tt.SenderId).FullName;
+                        senderName.Text = UsersDatabase.GetUserById(message.SenderId).FullName;
                     }
                     else
                     {
@@ -60,9 +60,9 @@ namespace Prirovo.ViewCells
 
 
                 // A missing attachment record shows the message with no attachment view.
-                if(tt.MessageType =="Attachment")
+                if(message.MessageType =="Attachment")
                 {
-                    var attach = AttachmentDatabase.GetMessageAttachment(tt.AttachmentId);
+                    var attach = AttachmentDatabase.GetMessageAttachment(message.AttachmentId);
                     if(attach!=null)
                     {
 
@@ -83,19 +83,19 @@ namespace Prirovo.ViewCells
                         {
                             var rl = new RelativeLayout();
 
-                            var l2 = new Label();
-                            var imgSrc = new Image();
+                            var nameLabel = new Label();
+                            var icon = new Image();
                             switch (ext)
                             {
-                                case "pdf": imgSrc.Source = "pdf.png"; break;
-                                case "html": imgSrc.Source = "html.png"; break;
+                                case "pdf": icon.Source = "pdf.png"; break;
+                                case "html": icon.Source = "html.png"; break;
                                 case "doc":
                                 case "docm":
-                                case "docx": imgSrc.Source = "doc.png"; break;
+                                case "docx": icon.Source = "doc.png"; break;
                             }
 
                             rl.Children.Add(
-                                        imgSrc,
+                                        icon,
                                         Constraint.RelativeToParent((parent) =>
                                         {
                                             return parent.X;
@@ -110,10 +110,10 @@ namespace Prirovo.ViewCells
                                             Constraint.Constant(32),
                                             Constraint.Constant(32));
 
-                            l2.Text = attach.UploadName;
+                            nameLabel.Text = attach.UploadName;
                             rl.Children.Add(
-                                        l2,
-                                        Constraint.RelativeToView(imgSrc,
+                                        nameLabel,
+                                        Constraint.RelativeToView(icon,
                                         (parent, sibling) =>
                                         {
                                             // The label starts half an icon width to the right of
@@ -121,7 +121,7 @@ namespace Prirovo.ViewCells
                                             return sibling.X + (sibling.Width * 1.5);
                                         }),
 
-                                        Constraint.RelativeToView(imgSrc,
+                                        Constraint.RelativeToView(icon,
                                         (parent, sibling) =>
                                         {
                                             return sibling.Y + sibling.Height / 3;
@@ -141,7 +141,7 @@ namespace Prirovo.ViewCells
                       
                          // Stored dates are converted to local time and formatted in the current
                          // culture.
-                         MessageDate.Text = tt.messageDate.ToLocalTime().ToString(CultureInfo.CurrentCulture);
+                         MessageDate.Text = message.messageDate.ToLocalTime().ToString(CultureInfo.CurrentCulture);
 
                         // Android uses the hyperlink label bound to MessageContent; iOS gets a
                         // plain label with the text copied in.
@@ -166,7 +166,7 @@ namespace Prirovo.ViewCells
                             
                         };
 
-                        messageContent.Text = tt.MessageContent;
+                        messageContent.Text = message.MessageContent;
                         this.receivedCell.Children.Add(messageContent);
 
                     }

@@ -27,13 +27,13 @@ namespace Prirovo.ViewCells
         {
             base.OnBindingContextChanged();
 
-            var tt = BindingContext as Message;
-            if (tt != null)
+            var message = BindingContext as Message;
+            if (message != null)
             {
 
-                if (tt.MessageType == "Attachment")
+                if (message.MessageType == "Attachment")
                 {
-                    var attach = AttachmentDatabase.GetMessageAttachment(tt.AttachmentId);
+                    var attach = AttachmentDatabase.GetMessageAttachment(message.AttachmentId);
                     if (attach != null)
                     {
 
@@ -51,19 +51,19 @@ namespace Prirovo.ViewCells
                         {
                             var rl = new RelativeLayout();
 
-                            var l2 = new Label();
-                            var imgSrc = new Image();
+                            var nameLabel = new Label();
+                            var icon = new Image();
                             switch (ext)
                             {
-                                case "pdf": imgSrc.Source = "pdf.png"; break;
-                                case "html": imgSrc.Source = "html.png"; break;
+                                case "pdf": icon.Source = "pdf.png"; break;
+                                case "html": icon.Source = "html.png"; break;
                                 case "doc":
                                 case "docm":
-                                case "docx": imgSrc.Source = "doc.png"; break;
+                                case "docx": icon.Source = "doc.png"; break;
                             }
 
                             rl.Children.Add(
-                                        imgSrc,
+                                        icon,
                                         Constraint.RelativeToParent((parent) =>
                                         {
                                             return parent.X; 
@@ -78,10 +78,10 @@ namespace Prirovo.ViewCells
                                             Constraint.Constant(32),
                                             Constraint.Constant(32));
 
-                            l2.Text = attach.UploadName;
+                            nameLabel.Text = attach.UploadName;
                             rl.Children.Add(
-                                        l2,
-                                        Constraint.RelativeToView(imgSrc,
+                                        nameLabel,
+                                        Constraint.RelativeToView(icon,
                                         (parent, sibling) =>
                                         {
                                             // The label sits half an icon width right of the
@@ -89,7 +89,7 @@ namespace Prirovo.ViewCells
                                             return sibling.X + (sibling.Width * 1.5);
                                         }),
 
-                                        Constraint.RelativeToView(imgSrc,
+                                        Constraint.RelativeToView(icon,
                                         (parent, sibling) =>
                                         {
                                             return sibling.Y + sibling.Height / 3;
@@ -106,7 +106,7 @@ namespace Prirovo.ViewCells
 
 
                 // The date is shown in local time and the current culture.
-                MessageDate.Text = tt.messageDate.ToLocalTime().ToString(CultureInfo.CurrentCulture);
+                MessageDate.Text = message.messageDate.ToLocalTime().ToString(CultureInfo.CurrentCulture);
 
                 var messageContent = new AwesomeHyperLinkLabel
                 {
@@ -129,11 +129,11 @@ namespace Prirovo.ViewCells
 
                 // Read takes priority over Received, and both over Sent; any other state hides the
                 // tick.
-                if (tt.Status == MessageStatus.Read)
+                if (message.Status == MessageStatus.Read)
                     check.Source = "double_blue_tick.PNG";
-                else if (tt.Status == MessageStatus.Received)
+                else if (message.Status == MessageStatus.Received)
                     check.Source = "double_black_tick.png";
-                else if (tt.SendingStatus == SendingStatus.Sent)
+                else if (message.SendingStatus == SendingStatus.Sent)
                     check.Source = "black_tick.PNG";
                 else
                     check.IsVisible = false;

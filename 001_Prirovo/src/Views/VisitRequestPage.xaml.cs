@@ -355,7 +355,7 @@ namespace Prirovo.Views
 	            // Drops the time of day so only the picked date is sent; for example 2:30 PM on a
 	            // day becomes midnight of that day.
 	            vr.RequestedDate = new DateTime(vr.RequestedDate.Year, vr.RequestedDate.Month, vr.RequestedDate.Day);
-	            var responce = await PrirovoApiHttpClient.PrirovoAPI.PostVisitRequest2(vr, streams);
+	            var responce = await PrirovoApiHttpClient.PrirovoAPI.PostVisitRequest(vr, streams);
 
 				// A null response and an unsuccessful one both show the submit button again so the
 				// user can retry.
